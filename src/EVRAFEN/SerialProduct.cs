@@ -68,6 +68,13 @@ namespace EVRAFEN
                 packetCount = 0;
                 serialPort.DataReceived += receiveData;
                 serialPort.Open();
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    // Mono never raises DataReceived, so poll the port on a background thread.
+                    Thread pollThread = new Thread(new ParameterizedThreadStart(PollPort));
+                    pollThread.IsBackground = true;
+                    pollThread.Start(serialPort);
+                }
             }
             catch(Exception e)
             {
@@ -96,6 +103,30 @@ namespace EVRAFEN
             }
 
             return open;
+        }
+
+        // Hands arriving bytes to ReceiveData while the port stays open.
+        private void PollPort(object port)
+        {
+            SerialPort serialPort = port as SerialPort;
+            try
+            {
+                while (serialPort.IsOpen)
+                {
+                    if (serialPort.BytesToRead > 0)
+                    {
+                        ReceiveData(serialPort, null);
+                    }
+                    else
+                    {
+                        Thread.Sleep(1);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // the port was closed while polling
+            }
         }
 
         private void ReceiveData(object sender, SerialDataReceivedEventArgs e)
