@@ -5,7 +5,7 @@ It makes a pty pair, links LINK to the port end and answers the loader's
 commands as SerialProduct and Product define them. Each command received is
 one line on stdout.
 
-    python3 stubs/sentry_device.py LINK [--version TEXT] [--product-id N]
+    python3 stubs/sentry_device.py LINK [--version TEXT] [--product-id N] [--serial-number TEXT]
 """
 import argparse
 import os
@@ -38,10 +38,10 @@ def log(text):
 
 
 class Board:
-    def __init__(self, version, product_id):
+    def __init__(self, version, product_id, serial_number):
         self.version = version
         self.product_id = product_id
-        self.serial_number = b"00000000"
+        self.serial_number = serial_number.encode("ascii")
 
     def answer(self, body):
         """The reply payload to one command, or None where the board stays silent."""
@@ -104,6 +104,7 @@ def main():
     parser.add_argument("link")
     parser.add_argument("--version", default="STANDIN 1.0")
     parser.add_argument("--product-id", type=int, default=1)
+    parser.add_argument("--serial-number", default="00000000")
     args = parser.parse_args()
 
     master, port = os.openpty()
@@ -114,7 +115,7 @@ def main():
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     try:
         log("ready: %s -> %s" % (args.link, os.ttyname(port)))
-        serve(master, Board(args.version, args.product_id))
+        serve(master, Board(args.version, args.product_id, args.serial_number))
     finally:
         os.remove(args.link)
 

@@ -176,7 +176,8 @@ namespace EVRAFEN
             if (WaitForResponse(wo, 1000))
             {
                 ASCIIEncoding encoding = new ASCIIEncoding();
-                if (wo.data.Length > 3)
+                // The number is the 8 bytes after the first one and before the two checksum bytes.
+                if (wo.data.Length > 10)
                 {
                     serialNumber = encoding.GetString(wo.data, 1, 8);
                 }

@@ -315,12 +315,14 @@ namespace EVRAFEN
                 waitMutex.WaitOne();
                 waitObjects.Remove(wfo);
                 waitMutex.ReleaseMutex();
+                wfo.waitEvent.Close();
                 return true;
             }
 
             waitMutex.WaitOne();
             waitObjects.Remove(wfo);
             waitMutex.ReleaseMutex();
+            wfo.waitEvent.Close();
 
             return false;
         }

@@ -91,6 +91,17 @@ namespace EVRAFEN
             {
                 checkSum = 0;
             }
+
+            // All bytes of a record, its checksum included, add up to 0 modulo 256.
+            int sum = byteCount + hiAddress + loAddress + recordType + checkSum;
+            for (int i = 0; i < byteCount; i++)
+            {
+                sum += data[i];
+            }
+            if ((sum & 0xFF) != 0)
+            {
+                throw new InvalidDataException("Checksum error in hex record " + line);
+            }
             return true;
         }
     } // class IntelHexLine
@@ -110,15 +121,16 @@ namespace EVRAFEN
 
         public bool LoadFromHexFile(String fileName)
         {
-            StreamReader streamReader = new StreamReader(fileName);
-            
-            UInt32 size = SearchForHighestAddress(streamReader);
-            streamReader.BaseStream.Seek(0, SeekOrigin.Begin);
-            streamReader.DiscardBufferedData();
-            
-            image = CreateImage(size, streamReader);
+            using (StreamReader streamReader = new StreamReader(fileName))
+            {
+                UInt32 size = SearchForHighestAddress(streamReader);
+                streamReader.BaseStream.Seek(0, SeekOrigin.Begin);
+                streamReader.DiscardBufferedData();
 
-            streamReader.Close();
+                image = CreateImage(size, streamReader);
+
+                streamReader.Close();
+            }
 
             return true;
         }
@@ -130,7 +142,7 @@ namespace EVRAFEN
             IntelHexLine line = new IntelHexLine();
             UInt16 highestAddressPoint = 0;
             UInt16 lowAddress = 0;
-            while (line.ParseFromString(stream.ReadLine()) && !stream.EndOfStream)
+            while (!stream.EndOfStream && line.ParseFromString(stream.ReadLine()))
             {
                 if (line.recordType == 4)
                 {
@@ -164,7 +176,7 @@ namespace EVRAFEN
             IntelHexLine line = new IntelHexLine();
             UInt16 highestAddressPoint = 0;
             UInt16 lowAddress = 0;
-            while (line.ParseFromString(stream.ReadLine()) && !stream.EndOfStream)
+            while (!stream.EndOfStream && line.ParseFromString(stream.ReadLine()))
             {
                 if (line.recordType == 4)
                 {

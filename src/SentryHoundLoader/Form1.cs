@@ -97,10 +97,13 @@ namespace SentryHoundLoader
                 return;
             }
 
-            // Disabled so no second load or version request goes out while the worker is writing;
-            // LoadProcess re-enables both on success and on failure.
+            // Disabled so no second load or version request goes out, and the port is neither
+            // changed nor closed, while the worker is writing; LoadProcess re-enables all four on
+            // success and on failure.
             buttonLoad.Enabled = false;
             buttonVersion.Enabled = false;
+            buttonPortClose.Enabled = false;
+            listBoxPorts.Enabled = false;
 
             // load section in thread to keep form responsive
             ThreadPool.QueueUserWorkItem(LoadProcess);
@@ -116,10 +119,25 @@ namespace SentryHoundLoader
  
             // hex file processing
             EVRAFEN.FirmwareImage hexFile = new EVRAFEN.FirmwareImage();
-            hexFile.LoadFromHexFile(fileName);
+            uint start;
+            uint[] picData;
+            try
+            {
+                hexFile.LoadFromHexFile(fileName);
 
-            uint start = hexFile.GetProgramStart();
-            uint[] picData = hexFile.GetPicData();
+                start = hexFile.GetProgramStart();
+                picData = hexFile.GetPicData();
+            }
+            catch (Exception)
+            {
+                // The file could not be read or is not valid Intel HEX; nothing is sent.
+                labelStatus.BeginInvoke(new SetLabelTextDelegate(SetLabelText), new object[] { labelStatus, "Invalid Input File" });
+                buttonLoad.BeginInvoke(new ButtonEnableDelegate(ButtonEnable), new object[] { buttonLoad, true });
+                buttonVersion.BeginInvoke(new ButtonEnableDelegate(ButtonEnable), new object[] { buttonVersion, true });
+                buttonPortClose.BeginInvoke(new ButtonEnableDelegate(ButtonEnable), new object[] { buttonPortClose, true });
+                listBoxPorts.BeginInvoke(new ButtonEnableDelegate(ButtonEnable), new object[] { listBoxPorts, true });
+                return;
+            }
             int count = picData.Length;
 
             labelStatus.BeginInvoke(new SetLabelTextDelegate(SetLabelText), new object[] { labelStatus, "Loading Device..." });
@@ -189,6 +207,8 @@ namespace SentryHoundLoader
             // Reached on both paths, so the user can retry.
             buttonLoad.BeginInvoke(new ButtonEnableDelegate(ButtonEnable), new object[] { buttonLoad, true });
             buttonVersion.BeginInvoke(new ButtonEnableDelegate(ButtonEnable), new object[] { buttonVersion, true });
+            buttonPortClose.BeginInvoke(new ButtonEnableDelegate(ButtonEnable), new object[] { buttonPortClose, true });
+            listBoxPorts.BeginInvoke(new ButtonEnableDelegate(ButtonEnable), new object[] { listBoxPorts, true });
         }
 
         // delegate for progress bar update
@@ -199,8 +219,8 @@ namespace SentryHoundLoader
         }
 
         // delegate for enable button
-        private delegate void ButtonEnableDelegate(Button button, bool enable);
-        private void ButtonEnable(Button button, bool enable)
+        private delegate void ButtonEnableDelegate(Control button, bool enable);
+        private void ButtonEnable(Control button, bool enable)
         {
             button.Enabled = enable;
         }
@@ -264,6 +284,8 @@ namespace SentryHoundLoader
             else
             {
                 port = null;
+                buttonLoad.Enabled = false;
+                buttonVersion.Enabled = false;
                 return;
             }
 

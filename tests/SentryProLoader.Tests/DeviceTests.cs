@@ -30,10 +30,12 @@ namespace SentryProLoader.Tests
         [Fact]
         public void SerialNumberSetIsGotBackAndShortOneIsRefused()
         {
-            using (Board board = new Board())
+            using (Board board = new Board("--serial-number 1234"))
             {
                 Product product = Connect(board);
                 string serialNumber;
+                Assert.True(product.Get_Serial_Number(out serialNumber));
+                Assert.Null(serialNumber);
                 Assert.True(product.SetSerialNumber("SN123456"));
                 Assert.True(product.Get_Serial_Number(out serialNumber));
                 Assert.Equal("SN123456", serialNumber);
@@ -59,10 +61,19 @@ namespace SentryProLoader.Tests
         public void LoadWritesBlocksThenProgramStart()
         {
             using (Board board = new Board())
-            using (Form1 form = Load(board.Port, WriteHex(1100)))
             {
-                Assert.Equal(100, Find<ProgressBar>(form, "progressBar1").Value);
-                Assert.Equal("", Find<Label>(form, "labelStatus").Text);
+                using (Form1 form = Load(board.Port, WriteHex(1100)))
+                {
+                    Assert.Equal(100, Find<ProgressBar>(form, "progressBar1").Value);
+                    Assert.Equal("", Find<Label>(form, "labelStatus").Text);
+                }
+                // A file that is not Intel HEX is refused and nothing is sent.
+                string notHex = Path.GetTempFileName();
+                File.WriteAllText(notHex, ":0400\n:00000001FF\n");
+                using (Form1 form = Load(board.Port, notHex))
+                {
+                    Assert.Equal("Invalid Input File", Find<Label>(form, "labelStatus").Text);
+                }
                 Assert.Equal(new[]
                 {
                     "WRITE_FLASH_CODE address=0 words=512",
@@ -87,7 +98,6 @@ namespace SentryProLoader.Tests
                 using (Form1 form = Load(board.Port, WriteHex(600)))
                 {
                     Assert.Equal("Device Stopped Responding", Find<Label>(form, "labelStatus").Text);
-                    Assert.True(Find<Button>(form, "buttonVersion").Enabled);
                 }
             }
         }
@@ -99,8 +109,9 @@ namespace SentryProLoader.Tests
             return product;
         }
 
-        // Selects the port, picks the file and clicks Load as a user would, then pumps the
-        // form's messages until the buttons are enabled again and closes the port.
+        // Selects the port, picks the file and clicks Load as a user would, sees that the port
+        // can't be changed or closed while it loads, then pumps the form's messages until the
+        // controls are enabled again and closes the port.
         static Form1 Load(string port, string hexFile)
         {
             Form1 form = new Form1();
@@ -111,13 +122,16 @@ namespace SentryProLoader.Tests
             Button load = Find<Button>(form, "buttonLoad");
             Assert.True(load.Enabled);
             load.PerformClick();
+            Assert.False(ports.Enabled);
+            Assert.False(Find<Button>(form, "buttonPortClose").Enabled);
             Stopwatch wait = Stopwatch.StartNew();
             do
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
-            } while (!load.Enabled && wait.ElapsedMilliseconds < 30000);
+            } while (!ports.Enabled && wait.ElapsedMilliseconds < 30000);
             Assert.True(load.Enabled);
+            Assert.True(Find<Button>(form, "buttonVersion").Enabled);
             Find<Button>(form, "buttonPortClose").PerformClick();
             File.Delete(hexFile);
             return form;
@@ -162,7 +176,7 @@ namespace SentryProLoader.Tests
             readonly Process process;
             public readonly string Port;
 
-            public Board()
+            public Board(string options = "")
             {
                 string root = AppDomain.CurrentDomain.BaseDirectory;
                 while (!File.Exists(Path.Combine(root, "stubs/sentry_device.py")))
@@ -172,7 +186,7 @@ namespace SentryProLoader.Tests
                 Directory.CreateDirectory(folder);
                 Port = Path.Combine(folder, "port");
                 ProcessStartInfo start = new ProcessStartInfo("python3",
-                    root + "/stubs/sentry_device.py " + Port + " --version V1.2.3 --product-id 4660");
+                    root + "/stubs/sentry_device.py " + Port + " --version V1.2.3 --product-id 4660 " + options);
                 start.UseShellExecute = false;
                 start.RedirectStandardOutput = true;
                 process = Process.Start(start);

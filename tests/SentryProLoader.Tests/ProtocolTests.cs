@@ -25,6 +25,11 @@ namespace SentryProLoader.Tests
 
             Assert.Equal(new uint[] { 0x00040200, 0x00000001, 0xFFFFFFFF, 0xFFFFFFFF, 0x44332211 }, image.GetPicData());
             Assert.Equal(0x00010200u, image.GetProgramStart());
+
+            // A record whose checksum does not match is refused.
+            File.WriteAllLines(path, new[] { ":040010001122334441", ":00000001FF" });
+            Assert.Throws<InvalidDataException>(() => image.LoadFromHexFile(path));
+            File.Delete(path);
         }
 
         [Fact]
