@@ -204,8 +204,8 @@ namespace EVRAFEN
             if (image == null)
                 return 0;
 
-            UInt32 msw =  (UInt32)(BitConverter.ToUInt32(image, 0));
-            UInt32 lsw = (UInt32)(BitConverter.ToUInt32(image, 4));
+            UInt32 msw = BitConverter.ToUInt32(image, 0);
+            UInt32 lsw = BitConverter.ToUInt32(image, 4);
             UInt32 programStart = ((msw & 0xFFFF) | ((lsw & 0xFFFF) << 16));
             
             return programStart;
