@@ -140,18 +140,18 @@ namespace EVRAFEN
             UInt32 highestAddress = 0;
 
             IntelHexLine line = new IntelHexLine();
-            UInt16 highestAddressPoint = 0;
+            UInt16 upperAddress = 0;
             UInt16 lowAddress = 0;
             while (!stream.EndOfStream && line.ParseFromString(stream.ReadLine()))
             {
                 if (line.recordType == 4)
                 {
-                    highestAddressPoint = (UInt16)((line.data[0] << 8) | (line.data[1]));
+                    upperAddress = (UInt16)((line.data[0] << 8) | (line.data[1]));
                 }
                 else if (line.recordType == 0)
                 {
                     lowAddress = line.address;
-                    UInt32 fullAddress = ((UInt32)highestAddressPoint << 16) | lowAddress;
+                    UInt32 fullAddress = ((UInt32)upperAddress << 16) | lowAddress;
                     fullAddress += line.byteCount;
                     if (fullAddress > highestAddress)
                         highestAddress = fullAddress;
@@ -174,18 +174,18 @@ namespace EVRAFEN
             }
 
             IntelHexLine line = new IntelHexLine();
-            UInt16 highestAddressPoint = 0;
+            UInt16 upperAddress = 0;
             UInt16 lowAddress = 0;
             while (!stream.EndOfStream && line.ParseFromString(stream.ReadLine()))
             {
                 if (line.recordType == 4)
                 {
-                    highestAddressPoint = (UInt16)((line.data[0] << 8) | (line.data[1]));
+                    upperAddress = (UInt16)((line.data[0] << 8) | (line.data[1]));
                 }
                 else if (line.recordType == 0)
                 {
                     lowAddress = line.address;
-                    UInt32 fullAddress = (((UInt32)highestAddressPoint) << 16) | lowAddress;
+                    UInt32 fullAddress = (((UInt32)upperAddress) << 16) | lowAddress;
                     for (int i = 0; i < line.byteCount; i++)
                     {
                         image[fullAddress + i] = line.data[i];
@@ -204,9 +204,9 @@ namespace EVRAFEN
             if (image == null)
                 return 0;
 
-            UInt32 msw = BitConverter.ToUInt32(image, 0);
-            UInt32 lsw = BitConverter.ToUInt32(image, 4);
-            UInt32 programStart = ((msw & 0xFFFF) | ((lsw & 0xFFFF) << 16));
+            UInt32 lowWord = BitConverter.ToUInt32(image, 0);
+            UInt32 highWord = BitConverter.ToUInt32(image, 4);
+            UInt32 programStart = ((lowWord & 0xFFFF) | ((highWord & 0xFFFF) << 16));
             
             return programStart;
         }
